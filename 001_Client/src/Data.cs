@@ -8,6 +8,14 @@ using System.Data.SqlClient;
 
 namespace Client
 {
+    struct PropertyType
+    {
+        public string propertyName;
+        public int newPropertyId;
+        public int index;
+        public int value;
+    }
+
     public class Data
     {
         #region -- SFS --

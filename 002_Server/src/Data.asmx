@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Data.cs" Class="Server.Data" %>
