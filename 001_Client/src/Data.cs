@@ -222,7 +222,7 @@ namespace Client
             try
             {
                 int totalRecord = encryptedData.Tables[0].Rows.Count;
-                int partitionCount = encryptedData.Tables[0].Rows.Count / Convert.ToInt32(ConfigurationManager.AppSettings["MaxNumInPartition"]);
+                int partitionCount = (encryptedData.Tables[0].Rows.Count - 1) / Convert.ToInt32(ConfigurationManager.AppSettings["MaxNumInPartition"]);
 
                 while (totalRecord > 0)
                 {
