@@ -271,9 +271,71 @@ namespace Server
         [WebMethod]
         public DataSet BNL(string clientName, DataSet dsProperties)
         {
-            DataSet dsResult = new DataSet();
+            try
+            {
+                // index and value, one table per attribute, from all of its partitions
+                DataSet dsData = new DataSet();
 
-            return dsResult;
+                foreach (DataTable partitions in dsProperties.Tables)
+                {
+                    DataTable table = new DataTable(partitions.TableName);
+
+                    foreach (DataRow partition in partitions.Rows)
+                    {
+                        SqlConnection connection = new SqlConnection(ConfigurationManager.AppSettings["ConnectionString"]);
+                        SqlDataAdapter adapter = new SqlDataAdapter("SELECT TBL_DATA.DATA_INDEX, TBL_DATA.DATA_VALUE FROM TBL_CLIENT_PROPERTIES, TBL_DATA WHERE TBL_CLIENT_PROPERTIES.CLIENT_NAME=@CLIENTNAME and TBL_CLIENT_PROPERTIES.PROPERTY=@PROPERTY and TBL_CLIENT_PROPERTIES.ID=TBL_DATA.CLIENT_PROPERTY_ID", connection);
+                        adapter.SelectCommand.Parameters.AddWithValue("@CLIENTNAME", clientName ?? string.Empty);
+                        adapter.SelectCommand.Parameters.AddWithValue("@PROPERTY", partition["ID"].ToString());
+                        adapter.Fill(table);
+                    }
+
+                    // index column is the primary key
+                    DataColumn[] colIndex = new DataColumn[1];
+                    colIndex[0] = table.Columns[0];
+                    table.PrimaryKey = colIndex;
+
+                    dsData.Tables.Add(table);
+                }
+
+                // a tuple for each index with a value in every attribute, in the order read
+                ArrayList result = new ArrayList();
+                ArrayList indexes = new ArrayList();
+
+                foreach (DataRow row in dsData.Tables[0].Rows)
+                {
+                    int indx = Convert.ToInt32(row[0]);
+                    ArrayList prop = new ArrayList(dsData.Tables.Count);
+
+                    for (int prIndex = 0; prIndex < dsData.Tables.Count; prIndex++)
+                    {
+                        DataRow searchedRow = dsData.Tables[prIndex].Rows.Find(indx);
+
+                        if (searchedRow == null)
+                            break;
+
+                        PropertyType propType = new PropertyType();
+
+                        propType.index = indx;
+                        // the attribute is the dimension
+                        propType.newPropertyId = prIndex;
+                        propType.propertyName = dsData.Tables[prIndex].TableName;
+                        propType.value = Convert.ToInt32(searchedRow[1]);
+                        prop.Add(propType);
+                    }
+
+                    if (prop.Count == dsData.Tables.Count)
+                    {
+                        result.Add(prop);
+                        indexes.Add(indx);
+                    }
+                }
+
+                return Skyline(result, indexes);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         private DataSet Skyline(ArrayList arr, ArrayList alObjTempInx)
