@@ -17,7 +17,7 @@ stop() {
 trap stop EXIT
 trap 'exit 130' INT TERM
 
-for project in stubs/SqlServer 001_Client/src 002_Server/src; do
+for project in stubs/SqlServer 001_Client/src 002_Server/src tests; do
     dotnet build "$project" -nologo -v quiet
 done
 
@@ -39,7 +39,7 @@ for url in http://localhost:4153/Data.asmx http://localhost:8080/Index.aspx; do
 done
 
 if [ "${1:-}" = test ]; then
-    dotnet test tests -nologo
+    dotnet test tests --no-build -nologo
 else
     echo "Open http://localhost:8080/Index.aspx (Ctrl-C stops)"
     wait
