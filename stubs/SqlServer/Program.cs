@@ -20,6 +20,7 @@ namespace SqlServer
     {
         static readonly Dictionary<string, SqliteConnection> Catalogs = new Dictionary<string, SqliteConnection>(StringComparer.OrdinalIgnoreCase);
         static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+        const string ServerName = "SqlServer";
 
         static void Main(string[] args)
         {
@@ -81,9 +82,9 @@ namespace SqlServer
                                 EnvChange(w, 1, Encoding.Unicode.GetBytes(catalog), true);
                                 EnvChange(w, 7, Collation, false);
                                 w.Write((byte)0xAD);
-                                w.Write((ushort)(1 + 4 + 1 + 2 * "SqlServer".Length + 4));
+                                w.Write((ushort)(1 + 4 + 1 + 2 * ServerName.Length + 4));
                                 w.Write(new byte[] { 1, 0x74, 0x00, 0x00, 0x04 });
-                                BVarChar(w, "SqlServer");
+                                BVarChar(w, ServerName);
                                 w.Write(new byte[] { 12, 0, 0x0F, 0xA0 });
                                 Done(w, 0xFD, 0, 0, 0);
                             }
@@ -346,12 +347,12 @@ namespace SqlServer
         {
             byte[] text = Encoding.Unicode.GetBytes(message);
             w.Write((byte)0xAA);
-            w.Write((ushort)(4 + 1 + 1 + 2 + text.Length + 1 + 2 * "SqlServer".Length + 1 + 4));
+            w.Write((ushort)(4 + 1 + 1 + 2 + text.Length + 1 + 2 * ServerName.Length + 1 + 4));
             w.Write(number);
             w.Write(new byte[] { 1, 16 });
             w.Write((ushort)message.Length);
             w.Write(text);
-            BVarChar(w, "SqlServer");
+            BVarChar(w, ServerName);
             w.Write((byte)0);
             w.Write(1);
         }
