@@ -82,11 +82,16 @@ namespace Tests
         }
 
         [Fact]
-        public void UploadOfAMissingTableUploadsNothing()
+        public void UploadOfAMissingTableOrEncryptedCopyUploadsNothing()
         {
             string clientName = "missing" + Run;
+            string plainOnly = "Plain_" + Run;
+            Select("ClientConnectionString", "CREATE TABLE " + plainOnly + " (ID INT PRIMARY KEY, Price INT NOT NULL)");
+            Select("ClientConnectionString", "INSERT INTO " + plainOnly + " (ID, Price) VALUES (@p0, @p1)", 1, 35);
 
             Assert.Empty(Upload(clientName, "No_Such_Table").Attributes());
+            // without its _Encrypted copy, the plain values must not go out in its place
+            Assert.Empty(Upload(clientName, plainOnly).Attributes());
             Assert.Equal(0, Select("ServerConnectionString", "SELECT ID FROM TBL_CLIENT_PROPERTIES WHERE CLIENT_NAME=@p0", clientName).Rows.Count);
         }
 

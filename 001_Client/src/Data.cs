@@ -188,7 +188,7 @@ namespace Client
             }
             catch
             {
-                encryptedDS = ds;
+                throw;
             }
 
             return encryptedDS;
@@ -208,7 +208,7 @@ namespace Client
             }
             catch
             {
-                decryptedDS = ds;
+                throw;
             }
 
             return decryptedDS;
@@ -267,7 +267,16 @@ namespace Client
             }
             catch
             {
-                metaHidedData = encryptedData.Copy();
+                // take back the partitions recorded so far; nothing goes out unpartitioned
+                foreach (DataTable dt in metaHidedData.Tables)
+                {
+                    SqlConnection baglanti = new SqlConnection(ConfigurationManager.AppSettings["ConnectionString"]);
+                    SqlDataAdapter veri_Bagdastirici = new SqlDataAdapter("DELETE FROM TBL_PROPERTIES WHERE ID=@id", baglanti);
+                    veri_Bagdastirici.SelectCommand.Parameters.AddWithValue("@id", Convert.ToInt32(dt.TableName));
+                    veri_Bagdastirici.Fill(new DataSet());
+                }
+
+                throw;
             }
 
             return metaHidedData;
@@ -351,9 +360,15 @@ namespace Client
                     veri_Bagdastirici.SelectCommand.Parameters.AddWithValue("@propertyName", property.ToString());
                     DataTable dt = new DataTable();
                     baglanti.Open();
-                    veri_Bagdastirici.Fill(dt);
-                    dt.TableName = property.ToString();
-                    baglanti.Close();
+                    try
+                    {
+                        veri_Bagdastirici.Fill(dt);
+                        dt.TableName = property.ToString();
+                    }
+                    finally
+                    {
+                        baglanti.Close();
+                    }
                     propertiesDataSet.Tables.Add(dt);
                 }
 
