@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -117,6 +118,24 @@ namespace Tests
             rows.Sort(StringComparer.Ordinal);
 
             Assert.Equal(HotelSkyline, rows);
+        }
+
+        [Fact]
+        public void SfsWithoutSortTakesPropertiesNamedByName()
+        {
+            string clientName = "named" + Run;
+            DataTable partition = new DataTable("Partition");
+            partition.Columns.Add("ID", typeof(int));
+            partition.Columns.Add("Distance", typeof(int));
+            partition.Rows.Add(1, 52);
+            partition.Rows.Add(2, 10);
+            DataSet data = new DataSet();
+            data.Tables.Add(partition);
+            Client.Server.Data server = new Client.Server.Data();
+
+            Assert.True(server.GetDataFromClient(clientName, data));
+            DataRow row = Assert.Single(server.SFSWithoutSort(clientName, "Distance").Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal("2:10", row["index"] + ":" + row["Distance"]);
         }
 
         [Fact]

@@ -129,13 +129,19 @@ namespace Server
                  
                     // retrieve the Data table for the property
                     connection.Open();
-                    adapter.Fill(original);
-                    original.TableName = property;
-                    // index column is the primary key
-                    DataColumn[] colOriginal = new DataColumn[1];
-                    colOriginal[0] = original.Columns[0];
-                    original.PrimaryKey = colOriginal;
-                    connection.Close();
+                    try
+                    {
+                        adapter.Fill(original);
+                        original.TableName = property;
+                        // index column is the primary key
+                        DataColumn[] colOriginal = new DataColumn[1];
+                        colOriginal[0] = original.Columns[0];
+                        original.PrimaryKey = colOriginal;
+                    }
+                    finally
+                    {
+                        connection.Close();
+                    }
 
                     dsOriginalData.Tables.Add(original);                   
                 }
@@ -151,9 +157,15 @@ namespace Server
 
                     // get the DataTable for "property"
                     connection.Open();
-                    adapter.Fill(table);                    
-                    table.TableName = property;
-                    connection.Close();
+                    try
+                    {
+                        adapter.Fill(table);                    
+                        table.TableName = property;
+                    }
+                    finally
+                    {
+                        connection.Close();
+                    }
 
                     dsData.Tables.Add(table);
                 }
@@ -237,8 +249,8 @@ namespace Server
                         PropertyType propType = new PropertyType();
 
                         propType.index = indx;
-                        // table name is the dimension
-                        propType.newPropertyId = Convert.ToInt32(dsData.Tables[prIndex].TableName);
+                        // the property's position is the dimension
+                        propType.newPropertyId = prIndex;
                         // save the property name
                         propType.propertyName = dsData.Tables[prIndex].TableName.ToString();
                         
