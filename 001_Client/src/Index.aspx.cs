@@ -53,6 +53,7 @@ namespace Client
         {
             DataSet ds = new DataSet();
             ds = Data.GetAttributes(txtClientName.Text, txtTableName.Text);
+            chkAttributes.Items.Clear();
 
             for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
             {
