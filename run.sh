@@ -17,16 +17,16 @@ stop() {
 trap stop EXIT
 trap 'exit 130' INT TERM
 
-for project in stubs/SqlServer 001_Client/src 002_Server/src tests; do
+for project in stubs/SqlServer Client/src Server/src tests; do
     dotnet build "$project" -nologo -v quiet
 done
 
 rm -rf .run && mkdir -p .run
-dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 1433 ClientDB=001_Client/ClientDB.sql ServerDB=002_Server/ServerDB.sql > .run/sqlserver.log 2>&1 &
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 1433 ClientDB=Client/ClientDB.sql ServerDB=Server/ServerDB.sql > .run/sqlserver.log 2>&1 &
 pids+=($!)
-fastcgi-mono-server4 /applications=/:"$root/002_Server/src" /socket=tcp:127.0.0.1:9153 > .run/server.log 2>&1 &
+fastcgi-mono-server4 /applications=/:"$root/Server/src" /socket=tcp:127.0.0.1:9153 > .run/server.log 2>&1 &
 pids+=($!)
-fastcgi-mono-server4 /applications=/:"$root/001_Client/src" /socket=tcp:127.0.0.1:9080 > .run/client.log 2>&1 &
+fastcgi-mono-server4 /applications=/:"$root/Client/src" /socket=tcp:127.0.0.1:9080 > .run/client.log 2>&1 &
 pids+=($!)
 nginx -p "$root/" -c nginx.conf -e .run/nginx-error.log
 
