@@ -23,8 +23,8 @@ namespace Server
     {
         private static int WhoDominates(ArrayList p1, ArrayList p2)
         {
-            int A = 0;
-            int B = 0;
+            int dominatingCounter = 0;
+            int dominatedCounter = 0;
 
             // cannot compare
             if (p1.Count != p2.Count) return -1;
@@ -39,22 +39,22 @@ namespace Server
                 // point 1 is better
                 if (((PropertyType)p1[Pi]).value < ((PropertyType)p2[Pi]).value)
                 {
-                    A++;
-                    if (B > 0) return 0;
+                    dominatingCounter++;
+                    if (dominatedCounter > 0) return 0;
                 }
                 // point 2 is better
-                else if (Convert.ToInt32(((PropertyType)p1[Pi]).value) > Convert.ToInt32(((PropertyType)p2[Pi]).value))
+                else if (((PropertyType)p1[Pi]).value > ((PropertyType)p2[Pi]).value)
                 {
-                    B++;
-                    if (A > 0) return 0;
+                    dominatedCounter++;
+                    if (dominatingCounter > 0) return 0;
                 }                               
             }
 
             // point 1 dominates
-            if (A > 0) return (1);
+            if (dominatingCounter > 0) return (1);
 
             // point 2 dominates
-            if (B > 0) return (2);            
+            if (dominatedCounter > 0) return (2);            
 
             // none dominates
             return (0);
@@ -83,13 +83,13 @@ namespace Server
                     adapter.SelectCommand.Parameters.AddWithValue("@PROPERTY", dsFromClient.Tables[0].Columns[1].ColumnName);
                     adapter.Fill(dsInserted);
 
-                    foreach (DataRow velocity in dsFromClient.Tables[0].Rows)
+                    foreach (DataRow row in dsFromClient.Tables[0].Rows)
                     {
                         // insert the data for the new properties
                         SqlCommand myCommand = new SqlCommand("INSERT INTO TBL_DATA (CLIENT_PROPERTY_ID, DATA_INDEX, DATA_VALUE) VALUES (@CLIENT_PROPERTY_ID, @DATA_INDEX, @DATA_VALUE)", myConnection);
                         myCommand.Parameters.AddWithValue("@CLIENT_PROPERTY_ID", dsInserted.Tables[0].Rows[0][0]);
-                        myCommand.Parameters.AddWithValue("@DATA_INDEX", velocity[0]);
-                        myCommand.Parameters.AddWithValue("@DATA_VALUE", velocity[1]);
+                        myCommand.Parameters.AddWithValue("@DATA_INDEX", row[0]);
+                        myCommand.Parameters.AddWithValue("@DATA_VALUE", row[1]);
                         myCommand.ExecuteNonQuery();
                     }
                    
@@ -110,8 +110,6 @@ namespace Server
             try
             {
 
-                DataSet dsResult = new DataSet();
-                
                 // with the index
                 DataSet dsOriginalData = new DataSet();
                 // only the values
@@ -224,10 +222,10 @@ namespace Server
 
                 // sort the list of indexes                
                 ArrayList result = new ArrayList();
-                ArrayList indexesOrgienal = new ArrayList();
+                ArrayList indexesOriginal = new ArrayList();
                 for (int ord = 0; ord < indexes.Count; ord++)
                 {
-                    indexesOrgienal.Add(indexes[ord]);
+                    indexesOriginal.Add(indexes[ord]);
                 }
 
 
@@ -252,10 +250,10 @@ namespace Server
                         // the property's position is the dimension
                         propType.newPropertyId = prIndex;
                         // save the property name
-                        propType.propertyName = dsData.Tables[prIndex].TableName.ToString();
+                        propType.propertyName = dsData.Tables[prIndex].TableName;
                         
                         // look for the data which refere to the index
-                        DataRow searchedRow = dsOriginalData.Tables[prIndex].Rows.Find(Convert.ToInt32(indx));
+                        DataRow searchedRow = dsOriginalData.Tables[prIndex].Rows.Find(indx);
                         int pos = -1;
                         if (searchedRow != null)
                         {
@@ -269,9 +267,7 @@ namespace Server
                     result.Add(prop);
                 }
                                 
-                dsResult = Skyline(result, indexesOrgienal);
-
-                return dsResult;
+                return Skyline(result, indexesOriginal);
 
             }
             catch (Exception)
@@ -350,7 +346,7 @@ namespace Server
             }
         }
 
-        private DataSet Skyline(ArrayList arr, ArrayList alObjTempInx)
+        private DataSet Skyline(ArrayList arr, ArrayList indexes)
         {
             DataSet dsResult = new DataSet();
             ArrayList domIdx = new ArrayList();
@@ -390,18 +386,17 @@ namespace Server
 
             // result table: the index column plus one column per property
             DataTable dt = new DataTable();
-            int j = 0;            
             DataColumn colm1 = new DataColumn();
             colm1.ColumnName = "index";
-            colm1.DataType = j.GetType();
+            colm1.DataType = typeof(int);
             dt.Columns.Add(colm1);
 
             // insert only the value of the property
-            for (j = 0; j < ((ArrayList)arr[0]).Count; j++)
+            for (int j = 0; j < ((ArrayList)arr[0]).Count; j++)
             {                
                 DataColumn col = new DataColumn();
                 col.ColumnName = ((PropertyType)((ArrayList)arr[0])[j]).propertyName;
-                col.DataType = j.GetType();
+                col.DataType = typeof(int);
                 dt.Columns.Add(col);
             }
 
