@@ -59,33 +59,31 @@ namespace Client
 
         private static bool Skyline(DataSet ds1, DataRow dr)
         {
-            bool isDataAlreadyExists = false;
+            bool isDominated = false;
 
             for (int i = 0; i < ds1.Tables[0].Rows.Count; i++)
             {                
                 if (WhoDominates(dr, ds1.Tables[0].Rows[i], ds1.Tables[0].Columns.Count) == 2)
                 {                
-                    isDataAlreadyExists = true;
+                    isDominated = true;
                     break;
                 }
             }
 
-            return isDataAlreadyExists;
+            return isDominated;
         }
 
         private static DataSet Skyline(DataSet ds1, DataSet ds2)
         {
-            DataRow row;
-            bool isDataAlreadyExists;
+            bool isDominated;
 
             foreach (DataRow dr in ds2.Tables[0].Rows)
             {
-                row = dr;
-                isDataAlreadyExists = false;
+                isDominated = false;
 
                 for (int i = 0; i < ds1.Tables[0].Rows.Count; i++)
                 {                    
-                    int result = WhoDominates(row, ds1.Tables[0].Rows[i], ds1.Tables[0].Columns.Count);
+                    int result = WhoDominates(dr, ds1.Tables[0].Rows[i], ds1.Tables[0].Columns.Count);
                     
                     //Dominated
                     if (result == 1)
@@ -96,18 +94,18 @@ namespace Client
                     //Dominating
                     else if (result == 2)
                     {                        
-                        isDataAlreadyExists = true;
+                        isDominated = true;
                         break;
                     }
                 }
 
-                if (!isDataAlreadyExists)
+                if (!isDominated)
                 {
                     DataRow dr1 = ds1.Tables[0].NewRow();
 
                     for (int i = 0; i < ds1.Tables[0].Columns.Count; i++)
                     {
-                        dr1[i] = row[i];
+                        dr1[i] = dr[i];
                     }
 
                     ds1.Tables[0].Rows.Add(dr1);
@@ -182,14 +180,7 @@ namespace Client
 
             SqlDataAdapter veri_Bagdastirici = new SqlDataAdapter("SELECT ID, " + QuoteName(ds.Tables[0].Columns[1].ColumnName) + " FROM " + QuoteName(ds.Tables[0].TableName + "_Encrypted") + " ORDER BY " + QuoteName(ds.Tables[0].Columns[1].ColumnName), baglanti);
 
-            try
-            {                
-                veri_Bagdastirici.Fill(encryptedDS);
-            }
-            catch
-            {
-                throw;
-            }
+            veri_Bagdastirici.Fill(encryptedDS);
 
             return encryptedDS;
         }
@@ -202,14 +193,7 @@ namespace Client
 
             SqlDataAdapter veri_Bagdastirici = new SqlDataAdapter("SELECT * FROM " + QuoteName(ds.Tables[0].TableName), baglanti);
 
-            try
-            {
-                veri_Bagdastirici.Fill(decryptedDS);
-            }
-            catch
-            {
-                throw;
-            }
+            veri_Bagdastirici.Fill(decryptedDS);
 
             return decryptedDS;
         }
@@ -242,9 +226,7 @@ namespace Client
 
                     veri_Bagdastirici.Fill(partitionIdDS);
 
-                    DataTable dt = new DataTable();
-
-                    dt = encryptedData.Tables[0].Clone();
+                    DataTable dt = encryptedData.Tables[0].Clone();
 
                     for (int i = (totalRecord - countInPartition); i < totalRecord; i++)
                     {
@@ -287,21 +269,16 @@ namespace Client
             try
             {
                 Client.Server.Data s = new Client.Server.Data();                
-                DataSet ds = new DataSet();
-
-                ds = ReadOneDataFromSql(tableName);
+                DataSet ds = ReadOneDataFromSql(tableName);
 
                 foreach (DataColumn dc in ds.Tables[0].Columns)
                 {
                     if (dc.ColumnName != ds.Tables[0].Columns[0].ColumnName)
                     {
-                        DataSet dsWithOnlyFirstAndCurrent = new DataSet();
-
-                        dsWithOnlyFirstAndCurrent = EncryptData(ReadDataFromSql(tableName, dc.ColumnName));
+                        DataSet dsWithOnlyFirstAndCurrent = EncryptData(ReadDataFromSql(tableName, dc.ColumnName));
                                                                         
                         // Meta data hiding                        
-                        DataSet dsMetaDataHided = new DataSet();                        
-                        dsMetaDataHided = MetaDataHiding(clientName, tableName, dsWithOnlyFirstAndCurrent);                        
+                        DataSet dsMetaDataHided = MetaDataHiding(clientName, tableName, dsWithOnlyFirstAndCurrent);                        
 
                         foreach (DataTable dt in dsMetaDataHided.Tables)
                         {
@@ -382,7 +359,7 @@ namespace Client
                     DataColumn dc = new DataColumn();
 
                     dc.ColumnName = "index";
-                    dc.DataType = i.GetType();
+                    dc.DataType = typeof(int);
                     dt.Columns.Add(dc);
 
                     for (int j = 0; j < ((ArrayList)propertyArray[i]).Count; j++)
@@ -401,8 +378,8 @@ namespace Client
                         if (mainDataSet.Tables.Count == 0)
                         {
                             dc = new DataColumn();
-                            dc.ColumnName = ((PropertyType)((ArrayList)propertyArray[i])[j]).propertyName.ToString();
-                            dc.DataType = j.GetType();
+                            dc.ColumnName = ((PropertyType)((ArrayList)propertyArray[i])[j]).propertyName;
+                            dc.DataType = typeof(int);
                             dt.Columns.Add(dc);
                         }
                     }
@@ -439,7 +416,7 @@ namespace Client
                     }                                       
                 }                              
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 mainDataSet = null;
             }

@@ -32,7 +32,7 @@ namespace Client
             {
                 if (li.Selected)
                 {
-                    arr.Add(li.Text.ToString());
+                    arr.Add(li.Text);
                     isAnythingSelected = true;
                 }
             }
@@ -51,8 +51,7 @@ namespace Client
 
         protected void btnGetAttributes_Click(object sender, EventArgs e)
         {
-            DataSet ds = new DataSet();
-            ds = Data.GetAttributes(txtClientName.Text, txtTableName.Text);
+            DataSet ds = Data.GetAttributes(txtClientName.Text, txtTableName.Text);
             chkAttributes.Items.Clear();
 
             for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
